@@ -665,7 +665,7 @@ namespace Taskposé
 					break;
 			}
 	
-			Image img = IconCapture.GetWindowLargeIconAsBitmap(handle);
+			Bitmap img = IconCapture.GetWindowLargeIconAsBitmap(handle);
 			newWindow.Icon = img;
 			newWindow.LocationAnchor = new AnchorEdge(newWindow, x , y);
 			UpdateCenterEdge(newWindow);

@@ -1,5 +1,4 @@
 using System;
-using WELVONO_Tools;
 
 namespace Taskposé
 {

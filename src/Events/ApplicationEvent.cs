@@ -1,4 +1,3 @@
-using WELVONO_Tools;
 
 namespace Taskposé.Events
 {

@@ -1,4 +1,3 @@
-using WELVONO_Tools;
 using System.Windows.Forms;
 
 namespace Taskposé.Events

@@ -1,4 +1,3 @@
-using Taskposé.Exceptions;
 
 namespace Taskposé.Events
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.Drawing.Drawing2D;
-using Taskposé.Exceptions;
 using Taskposé.Events;
 using JouniHeikniemi.Tools.Strings;
 namespace Taskposé.Heuristics
