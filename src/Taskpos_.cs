@@ -814,6 +814,9 @@ namespace Taskposé
 					// Each CSV row holds name, application, path, handle, x and y, in the order
 					// Export writes the first six fields.
 					WindowIcon newWindow = CreateNewWindow(readFields[0], readFields[1], readFields[2], (int) Convert.ToInt32(readFields[3]), (int) Convert.ToInt32(readFields[4]), (int) Convert.ToInt32(readFields[5]));
+					newWindow.LocationAnchor = new AnchorEdge(newWindow, newWindow.Location.X, newWindow.Location.Y);
+					UpdateCenterEdge(newWindow);
+					AddWindowControl(newWindow);
 					totalWindows++;
 				}
 			}
