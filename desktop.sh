@@ -10,5 +10,6 @@ if [ -z "$DISPLAY" ]; then
 	openbox &
 	trayer --edge top --align right --widthtype pixel --width 100 --height 24 &
 	sleep 1
+	echo "virtual desktop on $DISPLAY"
 fi
 "$@"
