@@ -757,6 +757,8 @@ namespace Taskposé
 			tracker.RemoveWindow(toRemove);
 			this.totalWindows--;
 			this.Controls.Remove(toRemove);
+			// A disposed tile gets no more mouse messages, whose handlers expect a parent.
+			toRemove.Dispose();
 
 			foreach (WindowIcon win in windows)
 			{
@@ -783,6 +785,7 @@ namespace Taskposé
 			foreach(WindowIcon win in this.windows)
 			{
 				this.Controls.Remove(win);
+				win.Dispose();
 			}
 			currentWindow = null;
 			totalWindows = 0;
