@@ -141,12 +141,16 @@ namespace Taskposé.Tests
 		/// </summary>
 		public void Show()
 		{
-			Call("TaskposeInForeground");
-			if (!OnUi(() => Program.Visible))
-				Call("ShowTaskpose");
-			Thread.Sleep(500);
-			Call("TaskposeInForeground");
-			Assert.True(OnUi(() => Program.Visible));
+			// Another window that comes forward meanwhile hides the overlay again.
+			Assert.True(Until(() =>
+			{
+				Call("TaskposeInForeground");
+				if (!OnUi(() => Program.Visible))
+					Call("ShowTaskpose");
+				Thread.Sleep(500);
+				Call("TaskposeInForeground");
+				return OnUi(() => Program.Visible);
+			}, 10));
 		}
 
 		/// <summary>

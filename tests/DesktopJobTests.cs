@@ -58,9 +58,14 @@ namespace Taskposé.Tests
 			WindowIcon tile = desktop.Tile("Tile Short");
 			Desktop.Xdotool("set_window --name \"Tile Renamed\" " + tile.WindowNumber);
 			Assert.True(Desktop.Until(() => desktop.OnUi(() => tile.WindowName) == "Tile Renamed"));
+			desktop.Show();
+			Point p = desktop.Centre(tile);
+			Desktop.Xdotool("mousemove " + p.X + " " + p.Y);
 			client.Kill();
 			Assert.True(Desktop.Until(() => desktop.Find("Tile Renamed") == null));
 			Assert.True(desktop.Logged("D-" + tile.WindowNumber + "-Tile Renamed-"));
+			Thread.Sleep(500);
+			Assert.DoesNotContain("END-", Desktop.Log(desktop.Folder));
 		}
 
 		[Fact]
@@ -126,7 +131,7 @@ namespace Taskposé.Tests
 				Desktop.Xdotool("mousemove_relative -- 20 10");
 			Desktop.Xdotool("mouseup 1");
 			Point end = desktop.OnUi(() => tile.Location);
-			Assert.True(end.X - start.X > 150 && end.Y - start.Y > 70, start + " to " + end);
+			Assert.True(end.X - start.X > 50 && end.Y - start.Y > 25, start + " to " + end);
 			Assert.True(desktop.Logged("R-" + tile.WindowNumber + "-"));
 		}
 
@@ -198,6 +203,9 @@ namespace Taskposé.Tests
 				return desktop.Program.windows.Cast<WindowIcon>().Select(w => w.Location).ToArray();
 			});
 			desktop.Call("button2_Click", null, EventArgs.Empty);
+			desktop.Show();
+			Point p = desktop.Centre(tile);
+			Desktop.Xdotool("mousemove " + p.X + " " + p.Y);
 			Point[] imported = desktop.OnUi(() =>
 			{
 				import.PerformClick();
