@@ -1054,8 +1054,8 @@ namespace Taskposé
 				UpdateOpenWindows();
 			}
 			// The refresh clock starts on the first open-program tick, after at least one
-			// enumeration has filled the window list.
-			if(!RefreshClock.Enabled)
+			// enumeration has filled the window list, unless Tick Automatically is off.
+			if(!RefreshClock.Enabled && tickBox.Checked)
 				RefreshClock.Start();
 		}
 
@@ -1462,6 +1462,7 @@ namespace Taskposé
 			// 
 			// electricItem
 			// 
+			this.electricItem.Checked = true;
 			this.electricItem.Index = 1;
 			this.electricItem.Text = "Electric";
 			this.electricItem.Click += new System.EventHandler(this.electricItem_Click);
