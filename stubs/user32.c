@@ -334,7 +334,8 @@ static char *window_title(Window w)
 	XTextProperty text;
 	char **list;
 	char *title = NULL;
-	if (XGetWindowProperty(dpy, w, atom("_NET_WM_NAME"), 0, 0x7fffffff, False, AnyPropertyType, &actual, &format, &count, &after, &data) == Success && data && actual == atom("UTF8_STRING"))
+	/* _NET_WM_NAME is UTF-8, whatever type a client labels it with */
+	if (XGetWindowProperty(dpy, w, atom("_NET_WM_NAME"), 0, 0x7fffffff, False, AnyPropertyType, &actual, &format, &count, &after, &data) == Success && data && format == 8 && count)
 		title = strndup((char *)data, count);
 	if (data)
 		XFree(data);
