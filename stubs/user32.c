@@ -212,6 +212,7 @@ static void activate(Window w)
 static void report_foreground(void)
 {
 	Window w;
+	struct timespec now;
 	for (;;)
 	{
 		WINEVENTPROC proc;
@@ -225,8 +226,9 @@ static void report_foreground(void)
 		w = pending[0];
 		memmove(pending, pending + 1, --pending_count * sizeof *pending);
 		pthread_mutex_unlock(&lock);
+		clock_gettime(CLOCK_MONOTONIC, &now);
 		in_callback = 1;
-		proc(1, EVENT_SYSTEM_FOREGROUND, (int)w, 0, 0, 0, (uint32_t)(clock() / (CLOCKS_PER_SEC / 1000)));
+		proc(1, EVENT_SYSTEM_FOREGROUND, (int)w, 0, 0, 0, (uint32_t)(now.tv_sec * 1000 + now.tv_nsec / 1000000));
 		in_callback = 0;
 	}
 }

@@ -162,7 +162,7 @@ namespace Taskposé.Tests
 			for (int j = 0; j < n; j++)
 			{
 				Assert.StartsWith(tiles[j].WindowName + ",", lines[1 + j]);
-				Assert.Single(lines[1 + j].Split(',').Where(f => f == "same"));
+				Assert.Single(lines[1 + j].Split(','), f => f == "same");
 				Assert.Equal(tiles[j].WindowName + "," + tiles[j].WindowRank, lines[3 + n + j]);
 			}
 			Assert.Equal("", lines[1 + n] + lines[2 + n]);

@@ -1,4 +1,3 @@
-
 namespace Taskposé.Events
 {
 	/// <summary>
