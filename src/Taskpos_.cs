@@ -756,9 +756,10 @@ namespace Taskposé
 			windowHandles.Remove(toRemove.WindowNumber);
 			tracker.RemoveWindow(toRemove);
 			this.totalWindows--;
-			this.Controls.Remove(toRemove);
-			// A disposed tile gets no more mouse messages, whose handlers expect a parent.
+			// Disposed while still on the form, a tile gets no more mouse messages, whose handlers
+			// expect a parent; the disposal also takes it off the form.
 			toRemove.Dispose();
+			this.Controls.Remove(toRemove);
 
 			foreach (WindowIcon win in windows)
 			{
@@ -784,8 +785,8 @@ namespace Taskposé
 			//for every window in the windows array... THIRD ASSIGNMENT
 			foreach(WindowIcon win in this.windows)
 			{
-				this.Controls.Remove(win);
 				win.Dispose();
+				this.Controls.Remove(win);
 			}
 			currentWindow = null;
 			totalWindows = 0;
