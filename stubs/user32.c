@@ -12,6 +12,7 @@
 #include <X11/Xutil.h>
 #include <X11/keysym.h>
 #include <X11/extensions/Xcomposite.h>
+#include <poll.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -243,47 +244,51 @@ static void foreground_changed(Window w)
 		pending[pending_count++] = w;
 }
 
+/* Reads the event connection only under the lock, so that no other thread is in Xlib on it. */
 static void *event_loop(void *unused)
 {
 	XEvent e;
-	Atom active = XInternAtom(events, "_NET_ACTIVE_WINDOW", False);
-	Atom post = XInternAtom(events, "_SWF_PostMessageAtom", False);
+	Atom active, post;
+	struct pollfd connection = { ConnectionNumber(events), POLLIN, 0 };
+	pthread_mutex_lock(&lock);
+	active = XInternAtom(events, "_NET_ACTIVE_WINDOW", False);
+	post = XInternAtom(events, "_SWF_PostMessageAtom", False);
+	pthread_mutex_unlock(&lock);
 	for (;;)
 	{
-		XNextEvent(events, &e);
-		if (e.type == PropertyNotify && e.xproperty.atom == active)
+		poll(&connection, 1, 100);
+		pthread_mutex_lock(&lock);
+		while (XPending(events))
 		{
-			Window w = active_window(events);
-			pthread_mutex_lock(&lock);
-			foreground_changed(w);
-			pthread_mutex_unlock(&lock);
-		}
-		else if (e.type == KeyPress)
-		{
-			int i;
-			unsigned int mods = e.xkey.state & (ShiftMask | ControlMask | Mod1Mask | Mod4Mask);
-			pthread_mutex_lock(&lock);
-			for (i = 0; i < hotkey_count; i++)
+			XNextEvent(events, &e);
+			if (e.type == PropertyNotify && e.xproperty.atom == active)
+				foreground_changed(active_window(events));
+			else if (e.type == KeyPress)
 			{
-				if (hotkeys[i].key == e.xkey.keycode && hotkeys[i].mods == mods)
+				int i;
+				unsigned int mods = e.xkey.state & (ShiftMask | ControlMask | Mod1Mask | Mod4Mask);
+				for (i = 0; i < hotkey_count; i++)
 				{
-					/* Posted to the window as Mono's WinForms posts its own messages */
-					XEvent m;
-					memset(&m, 0, sizeof m);
-					m.xclient.type = ClientMessage;
-					m.xclient.window = hotkeys[i].hwnd;
-					m.xclient.message_type = post;
-					m.xclient.format = 32;
-					m.xclient.data.l[0] = hotkeys[i].hwnd;
-					m.xclient.data.l[1] = WM_HOTKEY;
-					m.xclient.data.l[2] = hotkeys[i].id;
-					m.xclient.data.l[3] = hotkeys[i].lParam;
-					XSendEvent(events, hotkeys[i].hwnd, False, NoEventMask, &m);
-					XFlush(events);
+					if (hotkeys[i].key == e.xkey.keycode && hotkeys[i].mods == mods)
+					{
+						/* Posted to the window as Mono's WinForms posts its own messages */
+						XEvent m;
+						memset(&m, 0, sizeof m);
+						m.xclient.type = ClientMessage;
+						m.xclient.window = hotkeys[i].hwnd;
+						m.xclient.message_type = post;
+						m.xclient.format = 32;
+						m.xclient.data.l[0] = hotkeys[i].hwnd;
+						m.xclient.data.l[1] = WM_HOTKEY;
+						m.xclient.data.l[2] = hotkeys[i].id;
+						m.xclient.data.l[3] = hotkeys[i].lParam;
+						XSendEvent(events, hotkeys[i].hwnd, False, NoEventMask, &m);
+						XFlush(events);
+					}
 				}
 			}
-			pthread_mutex_unlock(&lock);
 		}
+		pthread_mutex_unlock(&lock);
 	}
 	return unused;
 }
