@@ -88,13 +88,25 @@ namespace Taskposé.Tests
 		/// </summary>
 		public object Call(string method, params object[] arguments)
 		{
-			MethodInfo m = typeof(Taskposé).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-			return OnUi(() => m.Invoke(Program, arguments));
+			return OnUi(() => Invoke(Program, method, arguments));
 		}
 
 		public T Field<T>(string name)
 		{
-			return (T)typeof(Taskposé).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Program);
+			return Field<T>(Program, name);
+		}
+
+		/// <summary>
+		/// Calls a method of a form or control of the program's, on the calling thread.
+		/// </summary>
+		public static object Invoke(object owner, string method, params object[] arguments)
+		{
+			return owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(owner, arguments);
+		}
+
+		public static T Field<T>(object owner, string name)
+		{
+			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 		}
 
 		public WindowIcon Find(string title)

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -21,16 +20,6 @@ namespace Taskposé.Tests
 		public DeveloperJobTests(Desktop desktop)
 		{
 			this.desktop = desktop;
-		}
-
-		private static object Handler(object owner, string method, params object[] arguments)
-		{
-			return owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, arguments);
-		}
-
-		private static T Field<T>(object owner, string name)
-		{
-			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 		}
 
 		[Fact]
@@ -66,7 +55,7 @@ namespace Taskposé.Tests
 			Thread.Sleep(1000);
 			int count = desktop.OnUi(() =>
 			{
-				Handler(desktop.Program, "resetButton_Click", null, EventArgs.Empty);
+				Desktop.Invoke(desktop.Program, "resetButton_Click", null, EventArgs.Empty);
 				return desktop.Program.windows.Count + desktop.Program.Controls.OfType<WindowIcon>().Count();
 			});
 			Assert.Equal(0, count);
@@ -99,7 +88,7 @@ namespace Taskposé.Tests
 				using (Bitmap canvas = new Bitmap(desktop.Program.ClientSize.Width, desktop.Program.ClientSize.Height))
 				using (Graphics g = Graphics.FromImage(canvas))
 				{
-					Handler(desktop.Program, "OnPaint", new PaintEventArgs(g, desktop.Program.ClientRectangle));
+					Desktop.Invoke(desktop.Program, "OnPaint", new PaintEventArgs(g, desktop.Program.ClientRectangle));
 					int red = 0;
 					for (int x = 0; x < canvas.Width; x += 2)
 						for (int y = 0; y < canvas.Height; y += 2)
@@ -131,10 +120,10 @@ namespace Taskposé.Tests
 				SpringDialog dialog = desktop.Field<SpringDialog>("springDialog");
 				desktop.OnUi(() =>
 				{
-					Field<TrackBar>(dialog, "kBar").Value = 25;
-					Handler(dialog, "kBar_Scroll", null, EventArgs.Empty);
-					Field<TrackBar>(dialog, "springBar").Value = 400;
-					return Handler(dialog, "springBar_Scroll", null, EventArgs.Empty);
+					Desktop.Field<TrackBar>(dialog, "kBar").Value = 25;
+					Desktop.Invoke(dialog, "kBar_Scroll", null, EventArgs.Empty);
+					Desktop.Field<TrackBar>(dialog, "springBar").Value = 400;
+					return Desktop.Invoke(dialog, "springBar_Scroll", null, EventArgs.Empty);
 				});
 				Assert.Equal(0.25, Edge.GlobalSpringK);
 				Assert.Equal(400, Edge.GlobalEdgeLength);
@@ -173,7 +162,7 @@ namespace Taskposé.Tests
 		{
 			WindowIcon one = desktop.Tile(Desktop.One), three = desktop.Tile(Desktop.Three);
 			WindowTracker tracker = desktop.Field<WindowTracker>("tracker");
-			ListBox list = Field<ListBox>(tracker, "windowListBox");
+			ListBox list = Desktop.Field<ListBox>(tracker, "windowListBox");
 			Assert.True(Desktop.Until(() => desktop.OnUi(() => list.Items.Contains(three.WindowNumber + "-" + Desktop.Three))));
 			desktop.OnUi(() => list.SelectedItem = one.WindowNumber + "-" + Desktop.One);
 			desktop.OnUi(() => list.SelectedItem = three.WindowNumber + "-" + Desktop.Three);
@@ -181,9 +170,9 @@ namespace Taskposé.Tests
 			Assert.True(desktop.Logged("S-" + one.WindowNumber + "-" + three.WindowNumber));
 			desktop.OnUi(() =>
 			{
-				Field<TextBox>(tracker, "applicationBox").Text = "Editor";
-				Field<TextBox>(tracker, "pathBox").Text = "/tmp/notes.txt";
-				return Handler(tracker, "updateBtn_Click", null, EventArgs.Empty);
+				Desktop.Field<TextBox>(tracker, "applicationBox").Text = "Editor";
+				Desktop.Field<TextBox>(tracker, "pathBox").Text = "/tmp/notes.txt";
+				return Desktop.Invoke(tracker, "updateBtn_Click", null, EventArgs.Empty);
 			});
 			Assert.Equal("Editor", three.Application);
 			Assert.Equal("/tmp/notes.txt", three.Path);
