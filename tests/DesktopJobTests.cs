@@ -195,7 +195,11 @@ namespace Taskposé.Tests
 		public void ImportBringsTheTilesBackWhereTheyWere()
 		{
 			Process client = desktop.Start("xterm", "-T \"Tile Imported\" -geometry 30x5+900+500");
-			WindowIcon tile = desktop.Tile("Tile Imported");
+			WindowIcon tile = desktop.Tile("Tile Imported"), one = desktop.Tile(Desktop.One);
+			// A switch into the window is counted before the Import resets the records.
+			Desktop.Xdotool("windowactivate --sync " + one.WindowNumber + " sleep 0.3 windowactivate --sync " + tile.WindowNumber);
+			desktop.Show();
+			Assert.True(desktop.Logged("S-" + one.WindowNumber + "-" + tile.WindowNumber));
 			MenuItem export = desktop.Field<MenuItem>("exportItem"), import = desktop.Field<MenuItem>("importItem");
 			Point[] saved = desktop.OnUi(() =>
 			{
@@ -220,6 +224,7 @@ namespace Taskposé.Tests
 			Assert.True(Desktop.Until(() => desktop.Find("Tile Imported Renamed") == back));
 			client.Kill();
 			Assert.True(Desktop.Until(() => desktop.Find("Tile Imported Renamed") == null));
+			Assert.True(desktop.Logged("D-" + tile.WindowNumber + "-Tile Imported Renamed-"));
 		}
 	}
 }

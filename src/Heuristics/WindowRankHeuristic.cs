@@ -13,15 +13,14 @@ namespace Taskposé.Heuristics
 	{
 		/// <summary>
 		/// Keyed by ordered window pair, so switches A to B and B to A are counted separately.
-		/// Being static, these counts are shared by every instance.
 		/// </summary>
-		private static Hashtable switchTable = new Hashtable();
+		private Hashtable switchTable = new Hashtable();
 		/// <summary>
 		/// Total switches out of each window. It must equal the sum of that window's outgoing pair
 		/// counts in switchTable, or the SwitchRatio values over all destinations stop summing to
 		/// 1.
 		/// </summary>
-		private static Hashtable numSwitchTable = new Hashtable();
+		private Hashtable numSwitchTable = new Hashtable();
 		
 		// These parameters represent the number of iterations and the dampening factor
 		// in the window ranking calculation.
