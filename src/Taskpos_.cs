@@ -74,7 +74,8 @@ namespace Taskposé
 		private bool showSpringLabels = false;
 		private bool useSpringForce = true;
 		private bool useElectricForce = true;
-		public Queue actions = new Queue();
+		// Filled on the UI thread and emptied on the refresh clock's, so each call takes its lock.
+		public Queue actions = Queue.Synchronized(new Queue());
 		
 		private static Random random = new Random();
 		private ArrayList activeHeuristics = new ArrayList();
