@@ -12,12 +12,14 @@
 #include <X11/Xutil.h>
 #include <X11/keysym.h>
 #include <X11/extensions/Xcomposite.h>
+#include <X11/extensions/XRes.h>
 #include <poll.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <unistd.h>
 
 typedef int BOOL;
 typedef uint16_t WCHAR;
@@ -78,6 +80,12 @@ static int hotkey_count;
 static struct window_dc { Window w; int width, height; void *bitmap, *graphics; } dcs[256];
 static int dc_count, dc_evicted;
 
+/* The program's own windows that the window manager took in skipping the taskbar: the forms with
+ * ShowInTaskbar = false, which Windows gives a hidden owner for good. The manager drops the state
+ * when such a window is hidden, and Mono does not set it again when it shows the window. */
+static Window own_skipped[256];
+static int own_skipped_count;
+
 static int handle_error(Display *d, XErrorEvent *e)
 {
 	if (d == dpy || d == events)
@@ -94,6 +102,7 @@ static Atom atom(const char *name)
 }
 
 static void *event_loop(void *unused);
+static void note_own_skipped(void);
 
 /* Opens the displays on first use; call with lock held. */
 static int connect_display(void)
@@ -110,6 +119,7 @@ static int connect_display(void)
 	root = DefaultRootWindow(dpy);
 	/* Keeps each top-level window's own pixels, even under the maximized overlay */
 	XCompositeRedirectSubwindows(dpy, root, CompositeRedirectAutomatic);
+	note_own_skipped();
 	XSelectInput(events, DefaultRootWindow(events), PropertyChangeMask);
 	XFlush(dpy);
 	XFlush(events);
@@ -161,6 +171,44 @@ static int has_atom(Window w, const char *property, const char *value)
 	if (atoms)
 		XFree(atoms);
 	return found;
+}
+
+/* Call with lock held. */
+static int skipped_before(Window w)
+{
+	int i;
+	for (i = 0; i < own_skipped_count && own_skipped[i] != w; i++)
+		;
+	return i < own_skipped_count;
+}
+
+/* Whether this process made the window; call with lock held. */
+static int own_window(Window w)
+{
+	XResClientIdSpec spec = { w, XRES_CLIENT_ID_PID_MASK };
+	XResClientIdValue *ids;
+	long count, i;
+	int own = 0;
+	if (XResQueryClientIds(dpy, 1, &spec, &count, &ids) != Success)
+		return 0;
+	for (i = 0; i < count; i++)
+		own |= XResGetClientPid(&ids[i]) == getpid();
+	XResClientIdsDestroy(count, ids);
+	return own;
+}
+
+/* Notes the program's own managed windows that skip the taskbar; call with lock held. */
+static void note_own_skipped(void)
+{
+	unsigned long count, i;
+	unsigned long *clients = get_longs(root, "_NET_CLIENT_LIST", XA_WINDOW, &count);
+	for (i = 0; i < count && own_skipped_count < 256; i++)
+	{
+		if (!skipped_before(clients[i]) && has_atom(clients[i], "_NET_WM_STATE", "_NET_WM_STATE_SKIP_TASKBAR") && own_window(clients[i]))
+			own_skipped[own_skipped_count++] = clients[i];
+	}
+	if (clients)
+		XFree(clients);
 }
 
 /* The client window that holds the handle, or 0; call with lock held. */
@@ -248,11 +296,12 @@ static void foreground_changed(Window w)
 static void *event_loop(void *unused)
 {
 	XEvent e;
-	Atom active, post;
+	Atom active, post, clients;
 	struct pollfd connection = { ConnectionNumber(events), POLLIN, 0 };
 	pthread_mutex_lock(&lock);
 	active = XInternAtom(events, "_NET_ACTIVE_WINDOW", False);
 	post = XInternAtom(events, "_SWF_PostMessageAtom", False);
+	clients = XInternAtom(events, "_NET_CLIENT_LIST", False);
 	pthread_mutex_unlock(&lock);
 	for (;;)
 	{
@@ -263,6 +312,8 @@ static void *event_loop(void *unused)
 			XNextEvent(events, &e);
 			if (e.type == PropertyNotify && e.xproperty.atom == active)
 				foreground_changed(active_window(events));
+			else if (e.type == PropertyNotify && e.xproperty.atom == clients)
+				note_own_skipped();
 			else if (e.type == KeyPress)
 			{
 				int i;
@@ -434,7 +485,7 @@ int64_t GetWindowLongPtrW(intptr_t hwnd, int index)
 	if (index != GWL_EXSTYLE || !(w = client_of(hwnd)))
 		LEAVE(0);
 	types = get_longs(w, "_NET_WM_WINDOW_TYPE", XA_ATOM, &count);
-	if (has_atom(w, "_NET_WM_STATE", "_NET_WM_STATE_SKIP_TASKBAR") || (count && types[0] != atom("_NET_WM_WINDOW_TYPE_NORMAL")))
+	if (has_atom(w, "_NET_WM_STATE", "_NET_WM_STATE_SKIP_TASKBAR") || skipped_before(w) || (count && types[0] != atom("_NET_WM_WINDOW_TYPE_NORMAL")))
 		style |= WS_EX_TOOLWINDOW;
 	if (types)
 		XFree(types);
