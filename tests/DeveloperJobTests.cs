@@ -137,6 +137,23 @@ namespace Taskposé.Tests
 		}
 
 		[Fact]
+		public void TheSpringDialogGetsNoTileWhenShownAgain()
+		{
+			desktop.OnUi(() => { desktop.Field<MenuItem>("springConstantsItem").PerformClick(); return 0; });
+			SpringDialog dialog = desktop.Field<SpringDialog>("springDialog");
+			IntPtr handle = desktop.OnUi(() => dialog.Handle);
+			for (int shown = 0; shown < 2; shown++)
+			{
+				Assert.True(Desktop.Until(() => Win32.IsWindowVisible(handle)));
+				Assert.False(Taskposé.IsTaskbarWindow(handle));
+				desktop.OnUi(() => { dialog.Hide(); return 0; });
+				Assert.True(Desktop.Until(() => !Win32.IsWindowVisible(handle)));
+				desktop.OnUi(() => { dialog.Show(); return 0; });
+			}
+			desktop.OnUi(() => { dialog.Close(); return 0; });
+		}
+
+		[Fact]
 		public void ExportRelationshipsWritesThePairGridAndTheRanks()
 		{
 			desktop.Tile(Desktop.One);
