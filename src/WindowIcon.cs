@@ -327,6 +327,29 @@ namespace Taskposé
 			this.MouseEnter += new EventHandler(WindowIcon_MouseEnter);
 		}
 		#endregion
+		private bool invalidatePosted = false;
+
+		/// <summary>
+		/// Invalidates the tile on the UI thread. The clocks' threads invalidate tiles too, and
+		/// Mono keeps a double-buffered control's invalid region where only the painting thread
+		/// may change it. Ranking after a switch invalidates every tile forty times, so one posted
+		/// call stands for all that come before it runs.
+		/// </summary>
+		public new void Invalidate()
+		{
+			if (!InvokeRequired || !IsHandleCreated)
+				base.Invalidate();
+			else if (!invalidatePosted)
+			{
+				invalidatePosted = true;
+				BeginInvoke(new MethodInvoker(() =>
+				{
+					invalidatePosted = false;
+					base.Invalidate();
+				}));
+			}
+		}
+
 		public void UpdateScreenshot()
 		{
 			TimeSpan timeSince = DateTime.Now.Subtract(lastUpdate);
