@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -49,6 +50,24 @@ namespace Taskposé.Tests
 			Assert.True(desktop.Logged("A-" + clock.WindowNumber + "-xclock-"));
 			desktop.Show();
 			Assert.True(Desktop.Until(() => desktop.OnUi(() => clock.ScreenCapture != Placeholder("LoadingImage") && HasWhite(clock.ScreenCapture))));
+		}
+
+		/// <summary>
+		/// The screenshot clock takes a tile's capture on its own thread, and the new capture
+		/// invalidates the tile; Mono's double buffer may be changed only on the painting thread.
+		/// </summary>
+		[Fact]
+		public void TilesAreInvalidatedOnTheUiThreadOnly()
+		{
+			WindowIcon tile = desktop.Tile(Desktop.One);
+			desktop.Show();
+			ConcurrentQueue<Thread> threads = new ConcurrentQueue<Thread>();
+			InvalidateEventHandler record = (sender, e) => threads.Enqueue(Thread.CurrentThread);
+			Bitmap before = tile.ScreenCapture;
+			Thread ui = desktop.OnUi(() => { tile.Invalidated += record; return Thread.CurrentThread; });
+			Assert.True(Desktop.Until(() => desktop.OnUi(() => tile.ScreenCapture) != before && !threads.IsEmpty));
+			desktop.OnUi(() => { tile.Invalidated -= record; return 0; });
+			Assert.All(threads, thread => Assert.Same(ui, thread));
 		}
 
 		[Fact]
