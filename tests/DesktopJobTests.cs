@@ -145,12 +145,20 @@ namespace Taskposé.Tests
 			WindowIcon tile = desktop.Tile("xclock");
 			Point start = desktop.OnUi(() => tile.Location);
 			Point p = desktop.Centre(tile);
+			// Towards the middle of the screen, so neither the pointer nor the tile meets an edge;
+			// the drop may then move the tile off the others.
+			int dx = p.X < 640 ? 20 : -20, dy = p.Y < 512 ? 10 : -10;
 			Desktop.Xdotool("mousemove " + p.X + " " + p.Y + " mousedown 1");
 			for (int i = 0; i < 10; i++)
-				Desktop.Xdotool("mousemove_relative -- 20 10");
+				Desktop.Xdotool("mousemove_relative -- " + dx + " " + dy);
+			// The pointer's motion is taken in before the tile is read.
+			Point end = desktop.OnUi(() =>
+			{
+				Application.DoEvents();
+				return tile.Location;
+			});
 			Desktop.Xdotool("mouseup 1");
-			Point end = desktop.OnUi(() => tile.Location);
-			Assert.True(end.X - start.X > 50 && end.Y - start.Y > 25, start + " to " + end);
+			Assert.True(Math.Abs(end.X - start.X) > 50 && Math.Abs(end.Y - start.Y) > 25, start + " to " + end);
 			Assert.True(desktop.Logged("R-" + tile.WindowNumber + "-"));
 		}
 
