@@ -158,7 +158,7 @@ namespace Taskposé.Tests
 				return tile.Location;
 			});
 			Desktop.Xdotool("mouseup 1");
-			Assert.True(Math.Abs(end.X - start.X) > 50 && Math.Abs(end.Y - start.Y) > 25, start + " to " + end);
+			Assert.True((end.X - start.X) * Math.Sign(dx) > 150 && (end.Y - start.Y) * Math.Sign(dy) > 70, start + " to " + end);
 			Assert.True(desktop.Logged("R-" + tile.WindowNumber + "-"));
 		}
 
