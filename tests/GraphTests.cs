@@ -102,6 +102,19 @@ namespace Taskposé.Tests
 			Assert.Equal(0.683419, a.GetEdgeForTarget(c).GetSpringRatio(), 5);
 			Assert.Equal(0.594753, b.GetEdgeForTarget(c).GetSpringRatio(), 5);
 			Assert.Equal(1, a.GetEdgeForTarget(b).GetSpringRatio() + a.GetEdgeForTarget(b).GetKRatio(), 9);
+
+			// With four windows, the six pairs' z-scores, (k - 0.5) / 0.2, have a variance of 1.
+			WindowIcon[] four = { Icon("a", 0, 0), Icon("b", 300, 0), Icon("c", 600, 0), Icon("d", 900, 0) };
+			manager = Manager(four);
+			heuristic = new WindowRankHeuristic(manager);
+			for (int i = 0; i < 3; i++)
+				heuristic.EventUpdate(new SwitchEvent(manager, four[0], four[1]));
+			heuristic.IdleUpdate();
+			double squares = 0;
+			for (int i = 0; i < 4; i++)
+				for (int j = i + 1; j < 4; j++)
+					squares += Math.Pow((four[i].GetEdgeForTarget(four[j]).GetKRatio() - 0.5) / 0.2, 2);
+			Assert.Equal(6, squares, 9);
 		}
 
 		[Fact]

@@ -303,8 +303,8 @@ namespace Taskposé.Heuristics
                     meanSwitchVariance += varianceContribution[i,j];
                 }
             }
-            // The sum over pairs is divided by the window count, not the pair count.
-            meanSwitchVariance = meanSwitchVariance / tm.windows.Count;
+            // The sum over pairs is divided by the pair count, as the mean is.
+            meanSwitchVariance = meanSwitchVariance / (((double) tm.windows.Count)*((double)(tm.windows.Count - 1)) / 2.0);
             double standardDev = Math.Sqrt(meanSwitchVariance);
 
             // For each edge, compute its spring ratio based off of the current mean.
