@@ -809,6 +809,9 @@ namespace Taskposé
 		// resets all windows and records, then reloads the windows from the saved file
 		private void Import()
 		{
+			// Before any export there is nothing to reload, so the current tiles stay.
+			if(!File.Exists("SaveLoad.csv"))
+				return;
 			Reset();
 			CsvReader reader = new CsvReader("SaveLoad.csv");
 			String[] readFields;

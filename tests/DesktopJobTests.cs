@@ -228,6 +228,10 @@ namespace Taskposé.Tests
 			desktop.Show();
 			Assert.True(desktop.Logged("S-" + one.WindowNumber + "-" + tile.WindowNumber));
 			MenuItem export = desktop.Field<MenuItem>("exportItem"), import = desktop.Field<MenuItem>("importItem");
+			// Before any export, Import finds no file and leaves the tiles as they are.
+			File.Delete(Path.Combine(desktop.Folder, "SaveLoad.csv"));
+			desktop.OnUi(() => { import.PerformClick(); return 0; });
+			Assert.Same(tile, desktop.Find("Tile Imported"));
 			Point[] saved = desktop.OnUi(() =>
 			{
 				export.PerformClick();
