@@ -55,8 +55,10 @@ namespace Taskposé
 
 		private static bool EqualsHelper(WindowPair one, WindowPair two)
 		{
-			// Both sides must be non-null with both windows set, since the window numbers are read
-			// directly.
+			// A null pair equals only null; otherwise both windows must be set, since the window
+			// numbers are read directly.
+			if ((object)one == null || (object)two == null)
+				return (object)one == (object)two;
 			return one.w1.WindowNumber == two.w1.WindowNumber && one.w2.WindowNumber == two.w2.WindowNumber;
 		}
 

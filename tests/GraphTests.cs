@@ -133,6 +133,16 @@ namespace Taskposé.Tests
 		}
 
 		[Fact]
+		public void PairsCompareByTheirWindowsInOrderAndNeverEqualNull()
+		{
+			WindowIcon a = Icon("a", 0, 0), b = Icon("b", 300, 0);
+			WindowPair pair = new WindowPair(a, b);
+			Assert.True(pair == new WindowPair(a, b) && pair != new WindowPair(b, a));
+			Assert.False(pair == null);
+			Assert.True(null != pair);
+		}
+
+		[Fact]
 		public void AnEventIsLoggedWithEveryTileAndSpring()
 		{
 			WindowIcon a = Icon("a", 10, 20), b = Icon("b", 30, 40);
