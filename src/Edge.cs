@@ -54,8 +54,7 @@ namespace Taskposé
 		public virtual double Distance() {
 			double xdiff = source.Location.X - target.Location.X;
 			double ydiff = source.Location.Y - target.Location.Y;
-			// Icons at (0,0) and (3,4) are 5 apart. Zero distance makes StressHelper divide by
-			// zero.
+			// Icons at (0,0) and (3,4) are 5 apart.
 			return Math.Sqrt(Math.Pow(xdiff, 2) + Math.Pow(ydiff, 2));
 		}
 
@@ -76,6 +75,9 @@ namespace Taskposé
 		
 		protected Point StressHelper(int windowX, int windowY, int anchorX, int anchorY, double distance, double springK, double kRatio) 
 		{
+			// At zero distance there is no direction to push in, so there is no stress.
+			if(distance == 0)
+				return new Point(0, 0);
 			// These unit-direction components point from the other end toward this window.
 			double xcomponent = ((double)(windowX - anchorX) / distance);
 			double ycomponent = ((double)(windowY - anchorY) / distance);

@@ -575,7 +575,8 @@ namespace Taskposé
 			
 			foreach(WindowIcon destWin in windows)
 			{
-				if(destWin != sourceIcon)
+				// A tile on the same spot pushes in no direction.
+				if(destWin != sourceIcon && destWin.Location != sourceIcon.Location)
 				{ 
 					// The repulsion falls with the square of the distance. ELECTRIC_K is 9·10^2.5
 					// ≈ 2846, so an icon 50 px away pushes by about 1.14 px per tick, and one 100

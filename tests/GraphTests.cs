@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization;
 using Taskposé.Events;
 using Taskposé.Heuristics;
@@ -67,6 +68,16 @@ namespace Taskposé.Tests
 			centre.SetKRatio(0.15);
 			Assert.Equal(new Point(-3, 0), centre.GetStress());
 			Assert.Null(centre.GetAdjacentVertex(icon));
+		}
+
+		[Fact]
+		public void TilesOnOneSpotPushEachOtherNowhere()
+		{
+			WindowIcon a = Icon("a", 50, 50), b = Icon("b", 50, 50);
+			Assert.Equal(new Point(0, 0), new Edge(a, b, 1, 1).GetStress(a));
+			object[] arguments = { a, new Point(0, 0) };
+			typeof(Taskposé).GetMethod("ElectricalShift", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Manager(a, b), arguments);
+			Assert.Equal(new Point(0, 0), arguments[1]);
 		}
 
 		[Fact]
