@@ -11,6 +11,8 @@ namespace Taskposé
 		public static extern int PrintWindow(IntPtr iHwnd, IntPtr hdcBlt, uint iFlags);
 		[DllImport(strUSER32DLL, EntryPoint = "GetWindowDC")]
 		public static extern IntPtr GetWindowDC(IntPtr hWnd);
+		[DllImport(strUSER32DLL, EntryPoint = "ReleaseDC")]
+		public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
 
 		public enum PrintWindowFlags : uint { PW_ALL = 0, PW_CLIENTONLY = 1 }
 
@@ -21,10 +23,12 @@ namespace Taskposé
 			// capture.
 			Rectangle rc = Rectangle.Empty;
 			Bitmap bmp = null;
-			using (Graphics graphics = Graphics.FromHdc(GetWindowDC(hWnd)))
+			IntPtr windowDC = GetWindowDC(hWnd);
+			using (Graphics graphics = Graphics.FromHdc(windowDC))
 			{
 				rc = Rectangle.Round(graphics.VisibleClipBounds);
 			}
+			ReleaseDC(hWnd, windowDC);
 			try
 			{
 				// A zero-size window makes Bitmap throw, leaving bmp null so Graphics.FromImage

@@ -657,6 +657,20 @@ void *GetWindowDC(intptr_t hwnd)
 	LEAVE(dcs[i].graphics);
 }
 
+/* The window keeps its memory DC for the next capture, as a window with a DC of its own does on
+ * Windows; released is a DC that GetWindowDC gave for the window. */
+int ReleaseDC(intptr_t hwnd, void *hdc)
+{
+	Window w;
+	int i;
+	ENTER();
+	if (!(w = client_of(hwnd)))
+		LEAVE(0);
+	for (i = 0; i < dc_count && (dcs[i].w != w || dcs[i].graphics != hdc); i++)
+		;
+	LEAVE(i < dc_count);
+}
+
 BOOL PrintWindow(intptr_t hwnd, void *hdc, uint32_t flags)
 {
 	Window w;
