@@ -465,9 +465,9 @@ namespace Taskposé
 				dragging = false;
 				DropWindowIcon();
 			}
-			// A press without a drag switches to the window: restore if minimized, record the
-			// switch, bring it forward and hide the switcher.
-			if (!hasDragged) // switch
+			// A left press without a drag switches to the window: restore if minimized, record
+			// the switch, bring it forward and hide the switcher. A right press opens the menu.
+			if (!hasDragged && e.Button == MouseButtons.Left) // switch
 			{
 				// unminimize if minimized
 				if (Win32.IsIconic((IntPtr)WindowNumber))

@@ -173,6 +173,11 @@ namespace Taskposé.Tests
 			desktop.OnUi(() => { item.PerformClick(); return 0; });
 			Assert.True(desktop.OnUi(() => !tile.ManualAnchor && item.Text == "Anchor"));
 			Assert.True(Desktop.Until(() => Desktop.Log(desktop.Folder).Contains("-False")));
+			// The right-click that opens the menu does not switch to the window.
+			desktop.Show();
+			desktop.Click(tile, 3);
+			Desktop.Xdotool("sleep 0.5 key Escape sleep 1");
+			Assert.True(desktop.OnUi(() => desktop.Program.Visible));
 		}
 
 		[Fact]
