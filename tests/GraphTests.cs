@@ -166,9 +166,9 @@ namespace Taskposé.Tests
 				stream.Position = 0;
 				string[] lines = new StreamReader(stream).ReadToEnd().Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
 				Assert.Equal("A-" + b.WindowNumber + "-b-2", lines[0]);
-				Assert.Equal("0-10-20-1-115115", lines[2]);
+				Assert.Equal("0-10-20-1-115-115", lines[2]);
 				Assert.Equal("1-1000", lines[3]);
-				Assert.Equal("1-30-40-1-115115", lines[4]);
+				Assert.Equal("1-30-40-1-115-115", lines[4]);
 				Assert.Equal("S-NoWindow-" + a.WindowNumber, lines[5]);
 			}
 		}

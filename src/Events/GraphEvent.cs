@@ -34,9 +34,8 @@ namespace Taskposé.Events
 			for(int i=0; i<manager.windows.Count; i++) 
 			{
 				WindowIcon win = (WindowIcon)manager.windows[i];
-				// Width and Height are joined with no divider between them.
 				file.WriteLine(i + DIVIDER + win.Location.X + DIVIDER + win.Location.Y + DIVIDER + 
-					win.WindowRank + DIVIDER + win.Size.Width + win.Size.Height);
+					win.WindowRank + DIVIDER + win.Size.Width + DIVIDER + win.Size.Height);
 				// Starting j at i+1 writes each pair of windows only once. GetEdgeForTarget must
 				// return an edge for every pair, or GetSpringLength throws.
 				for(int j=i+1; j<manager.windows.Count; j++) 
