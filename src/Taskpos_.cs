@@ -669,7 +669,7 @@ namespace Taskposé
 	
 			Bitmap img = IconCapture.GetWindowLargeIconAsBitmap(handle);
 			newWindow.Icon = img;
-			newWindow.LocationAnchor = new AnchorEdge(newWindow, x , y);
+			newWindow.LocationAnchor = new AnchorEdge(newWindow, newWindow.Location.X, newWindow.Location.Y);
 			UpdateCenterEdge(newWindow);
 			// UpdateWindow reads windowHandles[handle], so it must run after CreateNewWindow has
 			// registered the handle.
