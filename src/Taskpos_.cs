@@ -650,8 +650,9 @@ namespace Taskposé
 			int y = random.Next(this.ClientRectangle.Height - WindowIcon.DEFAULT_SIZE - ControlPanel.ClientSize.Height);
 			WindowIcon newWindow = CreateNewWindow(title, "MSWord", @"C:\dev\test.doc", handle, x, y);
 			newWindow.Size = CalculateSize(newWindow, 1);
-			// New random positions are tried until the icon's bounds intersect no other icon.
-			while(true)
+			// New random positions are tried until the icon's bounds intersect no other icon, or
+			// for a thousand tries where the client area has no free place left.
+			for(int tries = 0; tries < 1000; tries++)
 			{
 				bool overlap = false;
 				foreach(WindowIcon win in windows)
