@@ -282,11 +282,19 @@ namespace Taskposé
 				Console.Error.WriteLine(ex.StackTrace);
 				Console.Error.WriteLine(ex.Message);
 			}
+			finally
+			{
+				ia.Dispose();
+			}
 		}
 
 		public void PaintOutline(Graphics g)
 		{
-			g.DrawArc(new Pen(new SolidBrush(Color.Red), 3), new Rectangle(Location.X, Location.Y, DEFAULT_SIZE, DEFAULT_SIZE), 0f, 360f);
+			using (Brush b = new SolidBrush(Color.Red))
+			using (Pen p = new Pen(b, 3))
+			{
+				g.DrawArc(p, new Rectangle(Location.X, Location.Y, DEFAULT_SIZE, DEFAULT_SIZE), 0f, 360f);
+			}
 		}
 
 		public override string ToString()
