@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Windows desktop (user32 and kernel32) over an X display with an EWMH window
  * manager. Built as libuser32.so and libkernel32.so, which Mono finds for DllImport "user32" and
- * "kernel32". It exports only the calls that Taskposé and stubs/ make.
+ * "kernel32", and linked -z nodelete: Mono unloads them at exit while their event thread still runs.
+ * It exports only the calls that Taskposé and stubs/ make.
  *
  * A window is a client window of the root's _NET_CLIENT_LIST; a handle inside one (Mono's
  * Form.Handle is the client area in its top-level X window) counts as that window. Under Mono an
