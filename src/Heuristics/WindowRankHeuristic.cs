@@ -292,7 +292,8 @@ namespace Taskposé.Heuristics
                 }
             }
             // Divides by the number of unordered pairs, n(n - 1) / 2; 4 windows give 6 pairs.
-            meanSwitchActivity = meanSwitchActivity / (((double) tm.windows.Count)*((double)(tm.windows.Count - 1)) / 2.0);
+            double pairCount = ((double) tm.windows.Count)*((double)(tm.windows.Count - 1)) / 2.0;
+            meanSwitchActivity = meanSwitchActivity / pairCount;
 
             // Computing variance
             double meanSwitchVariance = 0;
@@ -304,7 +305,7 @@ namespace Taskposé.Heuristics
                 }
             }
             // The sum over pairs is divided by the pair count, as the mean is.
-            meanSwitchVariance = meanSwitchVariance / (((double) tm.windows.Count)*((double)(tm.windows.Count - 1)) / 2.0);
+            meanSwitchVariance = meanSwitchVariance / pairCount;
             double standardDev = Math.Sqrt(meanSwitchVariance);
 
             // For each edge, compute its spring ratio based off of the current mean.
