@@ -96,13 +96,13 @@ namespace Taskposé
 		private ShadowLabel titleOverlay;
 
 		private System.ComponentModel.IContainer components;
-		private System.Windows.Forms.Button button1;
+		private System.Windows.Forms.Button tickButton;
 		private System.Windows.Forms.CheckBox tickBox;
 		private System.Windows.Forms.Button resetButton;
-		private System.Windows.Forms.Button button2;
-		private System.Windows.Forms.MainMenu mainMenu1;
-		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem5;
+		private System.Windows.Forms.Button scatterButton;
+		private System.Windows.Forms.MainMenu mainMenu;
+		private System.Windows.Forms.MenuItem fileItem;
+		private System.Windows.Forms.MenuItem forcesItem;
 		private System.Windows.Forms.Panel ControlPanel;
 		private System.Windows.Forms.MenuItem quitItem;
 		private System.Windows.Forms.MenuItem exportItem;
@@ -111,9 +111,9 @@ namespace Taskposé
 		private System.Windows.Forms.MenuItem showLabelsItem;
 		private System.Windows.Forms.MenuItem importItem;
 		private System.Windows.Forms.MenuItem springConstantsItem;
-		private System.Windows.Forms.NotifyIcon statusBar;
+		private System.Windows.Forms.NotifyIcon trayIcon;
 		private System.Windows.Forms.Timer timer1;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem exportRelationshipsItem;
 		private System.Windows.Forms.Label taskposeLabel;
 
 		
@@ -146,7 +146,7 @@ namespace Taskposé
 			SizeAndAnchorClock.Start();
 			ScreenshotClock.Interval = 150;
 			ScreenshotClock.Elapsed += new ElapsedEventHandler(ScreenshotClockTick);
-			statusBar.Visible = true;
+			trayIcon.Visible = true;
 			// This buys us some flickerless drawing for the titleOverlay
 			this.SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, true);
 			this.UpdateStyles();
@@ -161,7 +161,7 @@ namespace Taskposé
 				ControlPanel.Visible = false;
 				tracker.Enabled = false;
 				tracker.Visible = false;
-				mainMenu1.MenuItems.Remove(menuItem5);
+				mainMenu.MenuItems.Remove(forcesItem);
 			}
 		}
 	///<summary>
@@ -798,7 +798,7 @@ namespace Taskposé
 			tracker.RemoveAllWindows();
 			actions.Clear();
 			activeHeuristics.Clear();
-			// The rank heuristic must stay at index 0, because menuItem2_Click_1 casts
+			// The rank heuristic must stay at index 0, because exportRelationshipsItem_Click casts
 			// activeHeuristics[0] to it.
 			activeHeuristics.Add(new WindowRankHeuristic(this));
 		}
@@ -854,7 +854,7 @@ namespace Taskposé
 			tracker.UpdateWindowInfo(oldTitle, updateWindow);
 		}
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void tickButton_Click(object sender, System.EventArgs e)
 		{
 			RefreshClockTick(null, null);
 			UpdateOpenWindows();
@@ -865,12 +865,12 @@ namespace Taskposé
 			if(tickBox.Checked)
 			{
 				this.RefreshClock.Start();
-				button1.Enabled = false;
+				tickButton.Enabled = false;
 			}
 			else
 			{
 				this.RefreshClock.Stop();
-				button1.Enabled = true;
+				tickButton.Enabled = true;
 			}
 		}
 
@@ -892,7 +892,7 @@ namespace Taskposé
 		}
 
 		// scatter
-		private void button2_Click(object sender, System.EventArgs e)
+		private void scatterButton_Click(object sender, System.EventArgs e)
 		{
 			foreach(WindowIcon win in this.windows)
 			{
@@ -904,7 +904,7 @@ namespace Taskposé
 					
 		}
 
-		private void menuItem2_Click_1(object sender, System.EventArgs e)
+		private void exportRelationshipsItem_Click(object sender, System.EventArgs e)
 		{
 			((WindowRankHeuristic)this.activeHeuristics[0]).ExportRelationships("relationships", this.windows);
 		}
@@ -968,12 +968,12 @@ namespace Taskposé
 
 		}
 		
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void springConstantsItem_Click(object sender, System.EventArgs e)
 		{
 			springDialog = new SpringDialog();
 		}
 
-		private void statusBar_DoubleClick(object sender, System.EventArgs e)
+		private void trayIcon_DoubleClick(object sender, System.EventArgs e)
 		{
 			ToggleShowHide();
 		}
@@ -1142,7 +1142,7 @@ namespace Taskposé
 	///</summary>
 		private void Taskposé_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			statusBar.Visible = false;
+			trayIcon.Visible = false;
 			Win32.UnhookWinEvent(foreHook);
 			UnregisterGlobalHotKey();
 			file.WriteLine("END" + GraphEvent.DIVIDER + DateTime.Now);
@@ -1347,40 +1347,40 @@ namespace Taskposé
 		{
 			this.components = new System.ComponentModel.Container();
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(Taskposé));
-			this.button1 = new System.Windows.Forms.Button();
+			this.tickButton = new System.Windows.Forms.Button();
 			this.tickBox = new System.Windows.Forms.CheckBox();
 			this.resetButton = new System.Windows.Forms.Button();
-			this.button2 = new System.Windows.Forms.Button();
-			this.mainMenu1 = new System.Windows.Forms.MainMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.scatterButton = new System.Windows.Forms.Button();
+			this.mainMenu = new System.Windows.Forms.MainMenu();
+			this.fileItem = new System.Windows.Forms.MenuItem();
 			this.importItem = new System.Windows.Forms.MenuItem();
 			this.exportItem = new System.Windows.Forms.MenuItem();
 			this.quitItem = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
+			this.forcesItem = new System.Windows.Forms.MenuItem();
 			this.springItem = new System.Windows.Forms.MenuItem();
 			this.electricItem = new System.Windows.Forms.MenuItem();
 			this.showLabelsItem = new System.Windows.Forms.MenuItem();
 			this.springConstantsItem = new System.Windows.Forms.MenuItem();
 			this.ControlPanel = new System.Windows.Forms.Panel();
 			this.taskposeLabel = new System.Windows.Forms.Label();
-			this.statusBar = new System.Windows.Forms.NotifyIcon(this.components);
+			this.trayIcon = new System.Windows.Forms.NotifyIcon(this.components);
 			this.timer1 = new System.Windows.Forms.Timer(this.components);
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.exportRelationshipsItem = new System.Windows.Forms.MenuItem();
 			this.ControlPanel.SuspendLayout();
 			this.SuspendLayout();
 			// 
-			// button1
+			// tickButton
 			// 
-			this.button1.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
-			this.button1.BackColor = System.Drawing.Color.Gainsboro;
-			this.button1.Enabled = false;
-			this.button1.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.button1.Location = new System.Drawing.Point(432, 0);
-			this.button1.Name = "button1";
-			this.button1.Size = new System.Drawing.Size(48, 32);
-			this.button1.TabIndex = 1;
-			this.button1.Text = "Tick";
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.tickButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
+			this.tickButton.BackColor = System.Drawing.Color.Gainsboro;
+			this.tickButton.Enabled = false;
+			this.tickButton.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.tickButton.Location = new System.Drawing.Point(432, 0);
+			this.tickButton.Name = "tickButton";
+			this.tickButton.Size = new System.Drawing.Size(48, 32);
+			this.tickButton.TabIndex = 1;
+			this.tickButton.Text = "Tick";
+			this.tickButton.Click += new System.EventHandler(this.tickButton_Click);
 			// 
 			// tickBox
 			// 
@@ -1405,31 +1405,31 @@ namespace Taskposé
 			this.resetButton.Text = "Reset";
 			this.resetButton.Click += new System.EventHandler(this.resetButton_Click);
 			// 
-			// button2
+			// scatterButton
 			// 
-			this.button2.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
-			this.button2.BackColor = System.Drawing.Color.Gainsboro;
-			this.button2.Location = new System.Drawing.Point(0, 0);
-			this.button2.Name = "button2";
-			this.button2.Size = new System.Drawing.Size(64, 32);
-			this.button2.TabIndex = 7;
-			this.button2.Text = "Scatter";
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.scatterButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
+			this.scatterButton.BackColor = System.Drawing.Color.Gainsboro;
+			this.scatterButton.Location = new System.Drawing.Point(0, 0);
+			this.scatterButton.Name = "scatterButton";
+			this.scatterButton.Size = new System.Drawing.Size(64, 32);
+			this.scatterButton.TabIndex = 7;
+			this.scatterButton.Text = "Scatter";
+			this.scatterButton.Click += new System.EventHandler(this.scatterButton_Click);
 			// 
-			// mainMenu1
+			// mainMenu
 			// 
-			this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					  this.menuItem1,
-																					  this.menuItem5});
+			this.mainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																					  this.fileItem,
+																					  this.forcesItem});
 			// 
-			// menuItem1
+			// fileItem
 			// 
-			this.menuItem1.Index = 0;
-			this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.fileItem.Index = 0;
+			this.fileItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.importItem,
 																					  this.exportItem,
 																					  this.quitItem});
-			this.menuItem1.Text = "File";
+			this.fileItem.Text = "File";
 			// 
 			// importItem
 			// 
@@ -1449,16 +1449,16 @@ namespace Taskposé
 			this.quitItem.Text = "Quit";
 			this.quitItem.Click += new System.EventHandler(this.quitItem_Click);
 			// 
-			// menuItem5
+			// forcesItem
 			// 
-			this.menuItem5.Index = 1;
-			this.menuItem5.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.forcesItem.Index = 1;
+			this.forcesItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.springItem,
 																					  this.electricItem,
 																					  this.showLabelsItem,
 																					  this.springConstantsItem,
-																					  this.menuItem2});
-			this.menuItem5.Text = "Forces";
+																					  this.exportRelationshipsItem});
+			this.forcesItem.Text = "Forces";
 			// 
 			// springItem
 			// 
@@ -1484,15 +1484,15 @@ namespace Taskposé
 			// 
 			this.springConstantsItem.Index = 3;
 			this.springConstantsItem.Text = "Spring Constants...";
-			this.springConstantsItem.Click += new System.EventHandler(this.menuItem2_Click);
+			this.springConstantsItem.Click += new System.EventHandler(this.springConstantsItem_Click);
 			// 
 			// ControlPanel
 			// 
 			this.ControlPanel.BackColor = System.Drawing.SystemColors.InactiveCaptionText;
 			this.ControlPanel.Controls.Add(this.taskposeLabel);
 			this.ControlPanel.Controls.Add(this.resetButton);
-			this.ControlPanel.Controls.Add(this.button2);
-			this.ControlPanel.Controls.Add(this.button1);
+			this.ControlPanel.Controls.Add(this.scatterButton);
+			this.ControlPanel.Controls.Add(this.tickButton);
 			this.ControlPanel.Controls.Add(this.tickBox);
 			this.ControlPanel.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.ControlPanel.Location = new System.Drawing.Point(0, 502);
@@ -1511,18 +1511,18 @@ namespace Taskposé
 			this.taskposeLabel.Text = "Taskposé";
 			this.taskposeLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 			// 
-			// statusBar
+			// trayIcon
 			// 
-			this.statusBar.Icon = ((System.Drawing.Icon)(resources.GetObject("statusBar.Icon")));
-			this.statusBar.Text = "Show/Hide Taskposé";
-			this.statusBar.Visible = true;
-			this.statusBar.DoubleClick += new System.EventHandler(this.statusBar_DoubleClick);
+			this.trayIcon.Icon = ((System.Drawing.Icon)(resources.GetObject("statusBar.Icon")));
+			this.trayIcon.Text = "Show/Hide Taskposé";
+			this.trayIcon.Visible = true;
+			this.trayIcon.DoubleClick += new System.EventHandler(this.trayIcon_DoubleClick);
 			// 
-			// menuItem2
+			// exportRelationshipsItem
 			// 
-			this.menuItem2.Index = 4;
-			this.menuItem2.Text = "Export Relationships";
-			this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click_1);
+			this.exportRelationshipsItem.Index = 4;
+			this.exportRelationshipsItem.Text = "Export Relationships";
+			this.exportRelationshipsItem.Click += new System.EventHandler(this.exportRelationshipsItem_Click);
 			// 
 			// Taskposé
 			// 
@@ -1532,7 +1532,7 @@ namespace Taskposé
 			this.Controls.Add(this.ControlPanel);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.SizableToolWindow;
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-			this.Menu = this.mainMenu1;
+			this.Menu = this.mainMenu;
 			this.Name = "Taskposé";
 			this.ShowInTaskbar = false;
 			this.Text = "Taskposé";

@@ -242,7 +242,7 @@ namespace Taskposé.Tests
 				export.PerformClick();
 				return desktop.Program.windows.Cast<WindowIcon>().Select(w => w.Location).ToArray();
 			});
-			desktop.Call("button2_Click", null, EventArgs.Empty);
+			desktop.Call("scatterButton_Click", null, EventArgs.Empty);
 			desktop.Show();
 			Point p = desktop.Centre(tile);
 			Desktop.Xdotool("mousemove " + p.X + " " + p.Y);

@@ -34,10 +34,10 @@ namespace Taskposé.Tests
 				Thread.Sleep(2500);
 				Assert.False(refresh.Enabled);
 				int scatters = Desktop.Log(desktop.Folder).Split('\n').Count(l => l.StartsWith("C"));
-				desktop.Call("button2_Click", null, EventArgs.Empty);
+				desktop.Call("scatterButton_Click", null, EventArgs.Empty);
 				Thread.Sleep(500);
 				Assert.Equal(scatters, Desktop.Log(desktop.Folder).Split('\n').Count(l => l.StartsWith("C")));
-				desktop.Call("button1_Click", null, EventArgs.Empty);
+				desktop.Call("tickButton_Click", null, EventArgs.Empty);
 				Assert.Equal(scatters + 1, Desktop.Log(desktop.Folder).Split('\n').Count(l => l.StartsWith("C")));
 			}
 			finally
@@ -159,7 +159,7 @@ namespace Taskposé.Tests
 			desktop.Tile(Desktop.One);
 			WindowIcon[] tiles = desktop.OnUi(() =>
 			{
-				desktop.Field<MenuItem>("menuItem2").PerformClick();
+				desktop.Field<MenuItem>("exportRelationshipsItem").PerformClick();
 				return desktop.Program.windows.Cast<WindowIcon>().ToArray();
 			});
 			string[] lines = File.ReadAllLines(Path.Combine(desktop.Folder, "relationships.csv"));
