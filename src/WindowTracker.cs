@@ -21,9 +21,9 @@ namespace Taskposé
 		private System.Windows.Forms.TextBox nameBox;
 		private System.Windows.Forms.Label nameLabel;
 		private System.Windows.Forms.TextBox applicationBox;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label applicationLabel;
 		private System.Windows.Forms.TextBox pathBox;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label pathLabel;
 		private System.Windows.Forms.Button updateBtn;
 		//Required designer variable
 		private System.ComponentModel.Container components = null;
@@ -61,9 +61,9 @@ namespace Taskposé
 			this.nameLabel = new System.Windows.Forms.Label();
 			this.updateBtn = new System.Windows.Forms.Button();
 			this.applicationBox = new System.Windows.Forms.TextBox();
-			this.label1 = new System.Windows.Forms.Label();
+			this.applicationLabel = new System.Windows.Forms.Label();
 			this.pathBox = new System.Windows.Forms.TextBox();
-			this.label2 = new System.Windows.Forms.Label();
+			this.pathLabel = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 
 			// windowListBox
@@ -110,14 +110,14 @@ namespace Taskposé
 			this.applicationBox.TabIndex = 4;
 			this.applicationBox.Text = "";
 			// 
-			// label1
+			// applicationLabel
 			// 
-			this.label1.Location = new System.Drawing.Point(0, 328);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(80, 24);
-			this.label1.TabIndex = 5;
-			this.label1.Text = "Application";
-			this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			this.applicationLabel.Location = new System.Drawing.Point(0, 328);
+			this.applicationLabel.Name = "applicationLabel";
+			this.applicationLabel.Size = new System.Drawing.Size(80, 24);
+			this.applicationLabel.TabIndex = 5;
+			this.applicationLabel.Text = "Application";
+			this.applicationLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
 			// pathBox
 			// 
@@ -128,23 +128,23 @@ namespace Taskposé
 			this.pathBox.TabIndex = 6;
 			this.pathBox.Text = "";
 			// 
-			// label2
+			// pathLabel
 			// 
-			this.label2.Location = new System.Drawing.Point(0, 352);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(80, 24);
-			this.label2.TabIndex = 7;
-			this.label2.Text = "Path";
-			this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			this.pathLabel.Location = new System.Drawing.Point(0, 352);
+			this.pathLabel.Name = "pathLabel";
+			this.pathLabel.Size = new System.Drawing.Size(80, 24);
+			this.pathLabel.TabIndex = 7;
+			this.pathLabel.Text = "Path";
+			this.pathLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
 			// WindowTracker
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(536, 382);
 			this.Controls.Add(this.pathBox);
-			this.Controls.Add(this.label2);
+			this.Controls.Add(this.pathLabel);
 			this.Controls.Add(this.applicationBox);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.applicationLabel);
 			this.Controls.Add(this.updateBtn);
 			this.Controls.Add(this.nameBox);
 			this.Controls.Add(this.windowListBox);
