@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Collections;
 using System.ComponentModel;
 using System.Reflection;
+using Taskposé.Events;
 using VALTAZO.Guardian.RuntimeComponents;
 
 namespace Taskposé
@@ -234,7 +235,7 @@ namespace Taskposé
 							}
 							catch (Exception ex)
 							{
-								Console.WriteLine((ex.Message));
+								Console.WriteLine(ex.Message);
 								Console.WriteLine(ex.StackTrace);
 							}
 						}
@@ -261,7 +262,7 @@ namespace Taskposé
 							GraphicsUnit.Pixel, ia);
 					}
 				}
-				using (Brush font = new SolidBrush(Color.White))
+				using (Brush titleBrush = new SolidBrush(Color.White))
 				{
 					string txt = ShadowLabel.LineWrapTitle(WindowName, Size.Width, TitleFont, graphics);
 					// Only the first wrapped line fits the title strip; a dangling " -" left by
@@ -273,7 +274,7 @@ namespace Taskposé
 							txt = txt.Remove(txt.LastIndexOf(" -"), 2);
 					}
 					int lineLen = ShadowLabel.LineLength(txt, TitleFont, graphics);
-					graphics.DrawString(txt, TitleFont, font, (Size.Width - lineLen) / 2, Size.Height - TITLE_HEIGHT);
+					graphics.DrawString(txt, TitleFont, titleBrush, (Size.Width - lineLen) / 2, Size.Height - TITLE_HEIGHT);
 				}
 			}
 			catch (Exception ex)
@@ -437,7 +438,7 @@ namespace Taskposé
 		{
 			if (dragging && hasPassedThreshold(e))
 			{
-				if ((e.X != lastX || e.Y != lastY))
+				if (e.X != lastX || e.Y != lastY)
 				{
 					hasDragged = true;
 					int dx = e.X - lastX;
@@ -485,11 +486,11 @@ namespace Taskposé
 					// repaint fully.
 					Win32.RedrawWindow((IntPtr)WindowNumber, IntPtr.Zero, IntPtr.Zero, 0x583);
 				}
-				((Taskposé)Parent).actions.Enqueue(new global::Taskposé.Events.TaskposeSwitchEvent((Taskposé)Parent, this));
+				((Taskposé)Parent).actions.Enqueue(new TaskposeSwitchEvent((Taskposé)Parent, this));
 				Win32.SetForegroundWindow((IntPtr)WindowNumber);
 				((Taskposé)Parent).HideTaskpose();
 			}
-			((Taskposé)Parent).actions.Enqueue(new global::Taskposé.Events.DragEvent((Taskposé)Parent, this));
+			((Taskposé)Parent).actions.Enqueue(new DragEvent((Taskposé)Parent, this));
 		}
 
 		private void WindowIcon_MouseEnter(object sender, EventArgs e)
@@ -529,14 +530,14 @@ namespace Taskposé
 			{
 				// Anchoring switches to the strong spring value; unanchoring leaves AnchorK
 				// unchanged.
-				LocationAnchor.AnchorK = 1.0;
+				LocationAnchor.AnchorK = AnchorEdge.STRONG_ANCHOR_K;
 				ContextMenu.MenuItems[0].Text = "Unanchor";
 			}
 			else
 			{
 				ContextMenu.MenuItems[0].Text = "Anchor";
 			}
-			((Taskposé)Parent).actions.Enqueue(new global::Taskposé.Events.ManualAnchorEvent((Taskposé)Parent, this, ManualAnchor));
+			((Taskposé)Parent).actions.Enqueue(new ManualAnchorEvent((Taskposé)Parent, this, ManualAnchor));
 		}
 	}
 }
