@@ -127,19 +127,12 @@ namespace Taskposé
 		{		
 			// The label shows the stress felt at the source end.
 			Point stress = GetStress(source);
-			Pen p = new Pen(System.Drawing.Color.IndianRed);
-			Font f;
-			try 
+			using (Pen p = new Pen(System.Drawing.Color.IndianRed))
 			{
 				// The offsets move both line ends from each icon's corner to its centre.
 				g.DrawLine(p, source.Location.X + WindowIcon.DEFAULT_SIZE/2, source.Location.Y + WindowIcon.DEFAULT_SIZE/2, target.Location.X+ WindowIcon.DEFAULT_SIZE/2, target.Location.Y + WindowIcon.DEFAULT_SIZE/2);
-			} 
-			finally 
-			{
-				if(p != null) p.Dispose();
 			}
-			f = new Font(FontFamily.GenericSansSerif, 10);
-			try 
+			using (Font f = new Font(FontFamily.GenericSansSerif, 10))
 			{
 				g.DrawString(
 					Math.Round(Math.Sqrt(Math.Pow(stress.X, 2) + Math.Pow(stress.Y, 2)), 2).ToString(), 
@@ -147,11 +140,6 @@ namespace Taskposé
 					Brushes.IndianRed, 
 					(source.Location.X + target.Location.X + WindowIcon.DEFAULT_SIZE) / 2, 
 					(source.Location.Y + target.Location.Y + WindowIcon.DEFAULT_SIZE) / 2);
-			} 
-			finally 
-			{
-				if(f != null) f.Dispose();
-
 			}
 		}
 	}

@@ -55,18 +55,11 @@ namespace Taskposé
         public override void Paint(Graphics g)
 		{		
 			Point stress = GetStress();
-			Pen p = new Pen(System.Drawing.Color.IndianRed);
-			Font f;
-			try 
+			using (Pen p = new Pen(System.Drawing.Color.IndianRed))
 			{
 				g.DrawLine(p, icon.Location.X + WindowIcon.DEFAULT_SIZE/2, icon.Location.Y + WindowIcon.DEFAULT_SIZE/2, anchorX + WindowIcon.DEFAULT_SIZE/2, anchorY + WindowIcon.DEFAULT_SIZE/2);
-			} 
-			finally 
-			{
-				if(p != null) p.Dispose();
 			}
-			f = new Font(FontFamily.GenericSansSerif, 10);
-			try 
+			using (Font f = new Font(FontFamily.GenericSansSerif, 10))
 			{
 				g.DrawString(
 					Math.Round(Math.Sqrt(Math.Pow(stress.X, 2) + Math.Pow(stress.Y, 2))).ToString(), 
@@ -74,11 +67,6 @@ namespace Taskposé
 					Brushes.IndianRed, 
 					(icon.Location.X + anchorX + WindowIcon.DEFAULT_SIZE) / 2, 
 					(icon.Location.Y + anchorY + WindowIcon.DEFAULT_SIZE) / 2);
-			} 
-			finally 
-			{
-				if(f != null) f.Dispose();
-
 			}
 		}
 	}
