@@ -79,8 +79,8 @@ namespace Taskposé
 			if(distance == 0)
 				return new Point(0, 0);
 			// These unit-direction components point from the other end toward this window.
-			double xcomponent = ((double)(windowX - anchorX) / distance);
-			double ycomponent = ((double)(windowY - anchorY) / distance);
+			double xcomponent = (windowX - anchorX) / distance;
+			double ycomponent = (windowY - anchorY) / distance;
 			double diff = distance - GetSpringLength();
 			double kRatioSpringK = springK * kRatio;
 			// Hooke's law: with k = 0.1, ratio 1, distance 1200 and rest length 1000, the force is

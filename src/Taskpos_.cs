@@ -409,8 +409,7 @@ namespace Taskposé
 				rect.top = info.window.Top;
 			}
 			
-			double ratio = GetAspectRatio(rect.Width,rect.Height);
-			return ratio;			
+			return GetAspectRatio(rect.Width,rect.Height);
 			
 		}
 
@@ -668,8 +667,7 @@ namespace Taskposé
 					break;
 			}
 	
-			Bitmap img = IconCapture.GetWindowLargeIconAsBitmap(handle);
-			newWindow.Icon = img;
+			newWindow.Icon = IconCapture.GetWindowLargeIconAsBitmap(handle);
 			newWindow.LocationAnchor = new AnchorEdge(newWindow, newWindow.Location.X, newWindow.Location.Y);
 			UpdateCenterEdge(newWindow);
 			// UpdateWindow reads windowHandles[handle], so it must run after CreateNewWindow has
@@ -823,7 +821,7 @@ namespace Taskposé
 				{
 					// Each CSV row holds name, application, path, handle, x and y, in the order
 					// Export writes the first six fields.
-					WindowIcon newWindow = CreateNewWindow(readFields[0], readFields[1], readFields[2], (int) Convert.ToInt32(readFields[3]), (int) Convert.ToInt32(readFields[4]), (int) Convert.ToInt32(readFields[5]));
+					WindowIcon newWindow = CreateNewWindow(readFields[0], readFields[1], readFields[2], Convert.ToInt32(readFields[3]), Convert.ToInt32(readFields[4]), Convert.ToInt32(readFields[5]));
 					newWindow.LocationAnchor = new AnchorEdge(newWindow, newWindow.Location.X, newWindow.Location.Y);
 					UpdateCenterEdge(newWindow);
 					AddWindowControl(newWindow);
@@ -1029,7 +1027,6 @@ namespace Taskposé
 			// are left out.
 			bool ownerApp = (Win32.GetWindow(hWnd, Win32.GW_OWNER) == 0) && (owner == IntPtr.Zero || owner == Win32.GetDesktopWindow());
 			bool toolwin = ((exstyle & Win32.WS_EX_TOOLWINDOW) == Win32.WS_EX_TOOLWINDOW);
-			bool appwin = ((exstyle & Win32.WS_EX_APPWINDOW) == Win32.WS_EX_APPWINDOW);
 			return visible  && ownerApp && !toolwin;
 		}
 	///<summary>
@@ -1216,8 +1213,7 @@ namespace Taskposé
 	///</summary>
 		public void AddTitleOverlay(WindowIcon win)
 		{
-			String title = win.WindowName;
-			titleOverlay.Text = title;
+			titleOverlay.Text = win.WindowName;
 			titleOverlay.Visible = true;
 		}
 		

@@ -37,7 +37,6 @@ namespace Taskposé
 
 		public const int GWL_EXSTYLE = -20;
 		public const long WS_EX_TOOLWINDOW = 0x00000080;
-		public const long WS_EX_APPWINDOW = 0x00040000;
 		[DllImport("user32", EntryPoint = "GetWindowLongPtrW")]
 		public static extern long GetWindowLongPtr(IntPtr hWnd, int nIndex);
 		[DllImport("user32")]

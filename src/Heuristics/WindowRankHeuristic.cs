@@ -292,7 +292,7 @@ namespace Taskposé.Heuristics
                 }
             }
             // Divides by the number of unordered pairs, n(n - 1) / 2; 4 windows give 6 pairs.
-            double pairCount = ((double) tm.windows.Count)*((double)(tm.windows.Count - 1)) / 2.0;
+            double pairCount = tm.windows.Count * (tm.windows.Count - 1) / 2.0;
             meanSwitchActivity = meanSwitchActivity / pairCount;
 
             // Computing variance
