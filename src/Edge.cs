@@ -65,12 +65,12 @@ namespace Taskposé
         {
 			// get distance - use hookes law - return.
 			double d = Distance();
-            WindowIcon newWindow;
+            WindowIcon farEnd;
             // Any icon that is not the source is treated as the source, so the stress is measured
             // against the far end.
-            if(win.Equals(source)) newWindow = target;
-            else newWindow = source;
-			return StressHelper(win.Location.X, win.Location.Y, newWindow.Location.X, newWindow.Location.Y, d, GlobalSpringK, kRatio);
+            if(win.Equals(source)) farEnd = target;
+            else farEnd = source;
+			return StressHelper(win.Location.X, win.Location.Y, farEnd.Location.X, farEnd.Location.Y, d, GlobalSpringK, kRatio);
         }
 		
 		protected Point StressHelper(int windowX, int windowY, int anchorX, int anchorY, double distance, double springK, double kRatio) 

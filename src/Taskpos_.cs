@@ -413,9 +413,9 @@ namespace Taskposé
 			
 		}
 
-		private double GetAspectRatio(int one, int two)
+		private double GetAspectRatio(int width, int height)
 		{
-			return ((double)one) / ((double)two);
+			return ((double)width) / ((double)height);
 		}
 		
 		private Size CalculateSize(WindowIcon win, double sizeMultiplier)
@@ -515,10 +515,10 @@ namespace Taskposé
 			}
 		}
 
-		// change the location of the window to 'newBounds'
-		private void UpdateLocation(WindowIcon win, Point newBounds )
+		// change the location of the window to 'newLocation'
+		private void UpdateLocation(WindowIcon win, Point newLocation)
 		{
-			win.Location = newBounds;
+			win.Location = newLocation;
 			win.LocationAnchor.UpdateLocation();			
 		}
 	///<summary>
@@ -1119,7 +1119,7 @@ namespace Taskposé
 		private delegate void UpdateWindowDelegate(Int32 handle, String title);
 		private delegate void AddWindowDelegate(Int32 handle, String title);
 		private delegate void UpdateSizeDelegate(WindowIcon win, Size newSize);
-		private delegate void UpdateLocationDelegate(WindowIcon win, Point newBounds);
+		private delegate void UpdateLocationDelegate(WindowIcon win, Point newLocation);
 	///<summary>
 	///Checks whether the title contains one of the blacklisted window titles.
 	///</summary>
