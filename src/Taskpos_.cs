@@ -772,7 +772,7 @@ namespace Taskposé
 
 		private void InitializeNewFile()
 		{
-			//Get the filename to be appended with the extension '.txt'. FIRST ASSIGNMENT
+			//Get the filename to be appended with the extension '.txt'.
 			String filename = DateTime.Now.ToString().Replace("/", ".").Replace(":", ".") + ".txt";
 			// Any earlier log is closed before a new one is opened, so Reset starts a fresh file.
 			if(this.file != null)
@@ -780,10 +780,10 @@ namespace Taskposé
 			//set file to be equal to a new writer to the filename
 			this.file = new StreamWriter(filename);
 			
-			//write out on a new line a start event SECOND ASSIGNMENT
+			//write out on a new line a start event
 			file.WriteLine("START" + GraphEvent.DIVIDER + DateTime.Now);
 
-			//for every window in the windows array... THIRD ASSIGNMENT
+			//for every window in the windows array...
 			foreach(WindowIcon win in this.windows)
 			{
 				win.Dispose();
