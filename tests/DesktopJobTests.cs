@@ -151,14 +151,20 @@ namespace Taskposé.Tests
 			Desktop.Xdotool("mousemove " + p.X + " " + p.Y + " mousedown 1");
 			for (int i = 0; i < 10; i++)
 				Desktop.Xdotool("mousemove_relative -- " + dx + " " + dy);
-			// The pointer's motion is taken in before the tile is read.
-			Point end = desktop.OnUi(() =>
+			// The pointer's motion is taken in before the tile is read; it may reach the program
+			// over a few reads.
+			Point end = start;
+			bool followed = Desktop.Until(() =>
 			{
-				Application.DoEvents();
-				return tile.Location;
-			});
+				end = desktop.OnUi(() =>
+				{
+					Application.DoEvents();
+					return tile.Location;
+				});
+				return (end.X - start.X) * Math.Sign(dx) > 150 && (end.Y - start.Y) * Math.Sign(dy) > 70;
+			}, 3);
 			Desktop.Xdotool("mouseup 1");
-			Assert.True((end.X - start.X) * Math.Sign(dx) > 150 && (end.Y - start.Y) * Math.Sign(dy) > 70, start + " to " + end);
+			Assert.True(followed, start + " to " + end);
 			Assert.True(desktop.Logged("R-" + tile.WindowNumber + "-"));
 		}
 
